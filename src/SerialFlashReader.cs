@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO.Ports;
+using System.Linq;
+
+namespace BraleVo
+{
+    /// <summary>
+    /// Reads the whole flash back as text lines by requesting one 128-address block at a time and
+    /// yielding the data lines the device returns for it.
+    /// </summary>
+    public static class SerialFlashReader
+    {
+        // Using sample code from the Intel HEX file format specifications dated January 6, 1998
+        const ushort _addressIncrement = 128;
+        /// <summary>
+        /// Each returned line covers 16 addresses, so one 128-address request yields 8 lines.
+        /// </summary>
+        const ushort _addressPerRead = 16;
+
+        /// <summary>
+        /// Must be set before enumeration starts, since progress is written to it after every
+        /// block.
+        /// </summary>
+        public static xtrFlashUpdater _fu;
+
+        public static IEnumerable<string> AsEnumerable(this xtrSerialPort sp)
+        {
+            string tempData; // Holds each line of flash data read back from the port
+
+            UInt16 address = 0;
+            char[] delimiters = new[] { '\r', '\n' };
+
+            // Continue to the end of the flash
+            while (address < (ushort.MaxValue - _addressIncrement))
+            {
+                // Request body is start address, end address and "00", all as uppercase hex text;
+                // for address 0x0080 that gives "008000FF00".
+                intelHexRecord readRecord = new intelHexRecord(recordTypes.DisplayDeviceData);
+
+                // 4-digit starting address
+                foreach (char c in address.ToString("X4").ToCharArray())
+                {
+                    readRecord.recordData.Enqueue(c);
+                }
+
+                // 4-digit ending address
+                UInt16 endAddress = (ushort)(address + _addressIncrement - 1); 
+                foreach (char c in endAddress.ToString("X4").ToCharArray())
+                {
+                    readRecord.recordData.Enqueue(c);
+                }
+
+                // 00 as new partition
+                readRecord.recordData.Enqueue('0');
+                readRecord.recordData.Enqueue('0');
+
+                sp.Write(readRecord.AsString());
+                // The first line after a request is discarded, so only the 8 data lines are
+                // yielded.
+                sp.ReadLine(); // remove first line returned
+
+                for (ushort x = 0; x < (_addressIncrement / _addressPerRead); x++)
+                {
+                    tempData = sp.ReadLine().TrimEnd(delimiters);
+                    yield return tempData;
+                }
+
+                // The loop test stops before address can wrap past 0xFFFF; the last block
+                // requested starts at 0xFF00.
+                address += _addressIncrement;
+
+                // The decimal cast keeps the 100x product from overflowing int; at address 0x8000
+                // this gives 32768 * 100 / 65535 = 50.
+                _fu.verifyPercentDone = (int)((decimal)address * 100 / ushort.MaxValue);
+            }
+        }
+    }
+}
