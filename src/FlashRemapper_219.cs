@@ -52,6 +52,17 @@ namespace BraleVo
 
             UInt16[] new_calibration_block = GetNewCalibrationBlock() ;
 
+            UInt16[][] new_user_block = GetNewUserBlock() ;
+
+            UInt16[] new_lan_block = GetNewLanBlock() ;
+
+            for ( UInt16 block_number = 0 ; block_number != UserBlockNumber ; ++block_number )
+            {
+                Writer.WriteDataBlock( (UInt16)( EepromInformation.GetAddress( EepromSectors.UserBlock ) + block_number * EepromInformation.GetSize( EepromSectors.UserBlock ) ) , new_user_block[ block_number ] ) ;
+            }
+
+            Writer.WriteDataBlock( EepromInformation.GetAddress( EepromSectors.LanBlock ) , new_lan_block ) ;
+
             Writer.WriteDataBlock( EepromInformation.GetAddress( EepromSectors.CalibrationBlock ) , new_calibration_block ) ;
 
             Writer.WriteDataBlock( EepromInformation.GetAddress( EepromSectors.ImmutableBlock ) , new_immutable_block ) ;
@@ -225,7 +236,7 @@ Function: GetLanBlock()
             // Throws if the old block plus one word is longer than the new size.
             old_block.CopyTo( new_block , 1 ) ;
 
-            for ( UInt16 i = (UInt16)old_block.Length ; i != EepromInformation.GetSize( sector ) ; ++i )
+            for ( UInt16 i = (UInt16)( old_block.Length + 1 ) ; i != EepromInformation.GetSize( sector ) ; ++i )
             {
                 new_block[ i ] = 0x00 ;
             }
