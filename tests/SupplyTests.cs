@@ -17,34 +17,34 @@ namespace BraleVo.Tests
 
         private readonly List<xtrSerialPort> ports = new List<xtrSerialPort>() ;
 
-        public string Path { get ; }
+        public string PortName { get ; }
 
         public Supply( IEnumerable<int> eeprom_words = null )
         {
-            string root = AppContext.BaseDirectory ;
+            string script = AppContext.BaseDirectory ;
 
-            while ( !File.Exists( System.IO.Path.Combine( root , "stubs" , "supply.py" ) ) )
+            while ( !File.Exists( Path.Combine( script , "stubs" , "supply.py" ) ) )
             {
-                root = System.IO.Path.GetDirectoryName( root ) ;
+                script = Path.GetDirectoryName( script ) ;
             }
 
             ProcessStartInfo start = new ProcessStartInfo( "python3" ) { RedirectStandardOutput = true } ;
-            start.ArgumentList.Add( System.IO.Path.Combine( root , "stubs" , "supply.py" ) ) ;
+            start.ArgumentList.Add( Path.Combine( script , "stubs" , "supply.py" ) ) ;
 
             if ( eeprom_words != null )
             {
-                string file = System.IO.Path.GetTempFileName() ;
+                string file = Path.GetTempFileName() ;
                 File.WriteAllText( file , string.Join( " " , eeprom_words.Select( w => w.ToString( "X4" ) ) ) ) ;
                 start.ArgumentList.Add( file ) ;
             }
 
             process = Process.Start( start ) ;
-            Path = process.StandardOutput.ReadLine() ;
+            PortName = process.StandardOutput.ReadLine() ;
         }
 
         public xtrSerialPort Open()
         {
-            xtrSerialPort port = new xtrSerialPort( Path , 9600 ) ;
+            xtrSerialPort port = new xtrSerialPort( PortName , 9600 ) ;
             port.Open() ;
             ports.Add( port ) ;
             return port ;
@@ -124,9 +124,9 @@ namespace BraleVo.Tests
             TextWriter output = Console.Out ;
             StringWriter read = new StringWriter() ;
 
-            Assert.Equal( 0 , Program.Main( new[] { supply.Path , "9600" , "send" , file } ) ) ;
+            Assert.Equal( 0 , Program.Main( new[] { supply.PortName , "9600" , "send" , file } ) ) ;
             Console.SetOut( read ) ;
-            int exit_code = Program.Main( new[] { supply.Path , "9600" , "read" } ) ;
+            int exit_code = Program.Main( new[] { supply.PortName , "9600" , "read" } ) ;
             Console.SetOut( output ) ;
 
             Assert.Equal( 0 , exit_code ) ;
@@ -161,7 +161,7 @@ namespace BraleVo.Tests
             // Old word a holds 0x1000 + a.
             using Supply supply = new Supply( Enumerable.Range( 0x1000 , 305 ) ) ;
 
-            Assert.Equal( 0 , Program.Main( new[] { supply.Path , "9600" , "remap" } ) ) ;
+            Assert.Equal( 0 , Program.Main( new[] { supply.PortName , "9600" , "remap" } ) ) ;
             UInt16[] memory = new EepromReader( supply.Open() ).GetDataBlock( 0 , 1024 ) ;
 
             void AssertBlock( int start , int size , int old_start , int old_length , bool checksum )
