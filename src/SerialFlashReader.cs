@@ -28,11 +28,11 @@ namespace BraleVo
         {
             string tempData; // Holds each line of flash data read back from the port
 
-            UInt16 address = 0;
+            UInt32 address = 0;
             char[] delimiters = new[] { '\r', '\n' };
 
             // Continue to the end of the flash
-            while (address < (ushort.MaxValue - _addressIncrement))
+            while (address <= ushort.MaxValue)
             {
                 // Request body is start address, end address and "00", all as uppercase hex text;
                 // for address 0x0080 that gives "008000FF00".
@@ -66,8 +66,8 @@ namespace BraleVo
                     yield return tempData;
                 }
 
-                // The loop test stops before address can wrap past 0xFFFF; the last block
-                // requested starts at 0xFF00.
+                // address is 32-bit so it can pass 0xFFFF; the last block requested starts at
+                // 0xFF80.
                 address += _addressIncrement;
 
                 // The decimal cast keeps the 100x product from overflowing int; at address 0x8000

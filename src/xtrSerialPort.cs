@@ -40,6 +40,7 @@ namespace BraleVo
             this.WriteTimeout = writeTimeout;
             // Write sends text unchanged until a caller sets NewLineForWrite.
             this.NewLineForWrite = false;
+            this.NewLine = "\r";
         }
 
         // Used to determine whether we need to add a newline character to our transmitted data via property get/set
@@ -148,8 +149,7 @@ namespace BraleVo
 
             for (ushort x = 0; x != retryAttempts; x++)
             {
-                // WriteLine runs before NewLine is changed below, so it terminates the command
-                // with the NewLine left by the previous call.
+                // WriteLine terminates the command with "\r", set in the constructor and by every read.
                 WriteLine(command);
 
                 try
@@ -157,9 +157,9 @@ namespace BraleVo
                     // Older version (minimal installation) accidentally spews out a \r instead of \r\n for SCPI command responses so both are deemed the end of line.
                     this.NewLine = "\r\n";
 
-                    // ReadLine sets NewLine back to "\r" on entry, so this read actually ends at
-                    // the first "\r".
-                    returnString = ReadLine();
+                    // ReadLine sets NewLine back to "\r" on entry, so this read ends at the first "\r";
+                    // the "\n" that a "\r\n" reply leaves behind is dropped from the next reply.
+                    returnString = ReadLine().TrimStart('\n');
                     this.NewLine = temp;
                 }
 

@@ -4,6 +4,8 @@
 python3 stubs/supply.py [EEPROM_FILE] opens a pseudo-terminal, prints the path of its slave side
 as the first line, then serves until it is ended. It answers SCPI memory commands from its
 1024-word configuration memory and bootloader Intel-hex records from its 64 KiB flash.
+Like the supply, it ends an SCPI command only at "\r" and ends its SCPI replies with "\r\n";
+bootloader replies end with "\r".
 """
 import os, pty, select, sys, tty
 
@@ -73,16 +75,17 @@ def serve(master):
                 if len(buffer) < size:
                     break
                 reply, buffer = record(buffer[:size]), buffer[size:]
+                end = "\r"
             else:
-                ends = [i for i in (buffer.find("\r"), buffer.find("\n")) if i >= 0]
-                if not ends:
+                if "\r" not in buffer:
                     break
-                line, buffer = buffer[:min(ends)], buffer[min(ends) + 1:]
+                line, buffer = buffer.split("\r", 1)
                 try:
                     reply = command(line)
                 except (ValueError, IndexError):
                     reply = ['-113,"Undefined header"']
-            os.write(master, "".join(r + "\r" for r in reply).encode("ascii"))
+                end = "\r\n"
+            os.write(master, "".join(r + end for r in reply).encode("ascii"))
 
 
 master, slave = pty.openpty()

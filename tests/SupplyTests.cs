@@ -70,9 +70,11 @@ namespace BraleVo.Tests
         public void ReaderReadsLoadedBlockAndRefusesWordPastMemory()
         {
             using Supply supply = new Supply( new[] { 0x1234 , 0xABCD , 0x0001 } ) ;
-            EepromReader reader = new EepromReader( supply.Open() ) ;
+            xtrSerialPort port = supply.Open() ;
+            EepromReader reader = new EepromReader( port ) ;
 
             Assert.Equal( new UInt16[] { 0x1234 , 0xABCD , 0x0001 , 0 } , reader.GetDataBlock( 0 , 4 ) ) ;
+            Assert.Equal( "0x01= #hABCD" , port.sendSCPICommand( "DIAG:MEM:READ #h0001" ) ) ;
             Assert.Throws<UnableToReadEepromData>( () => reader.GetWordAt( 1024 ) ) ;
         }
 
@@ -109,10 +111,10 @@ namespace BraleVo.Tests
 
             List<string> lines = port.AsEnumerable().ToList() ;
 
-            Assert.Equal( 4088 , lines.Count ) ;
+            Assert.Equal( 4096 , lines.Count ) ;
             Assert.Equal( ":1000100001020304FFFFFFFFFFFFFFFFFFFFFFFFE2" , lines[ 1 ] ) ;
-            Assert.Equal( ":10FF7000FFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFF91" , lines.Last() ) ;
-            Assert.Equal( 99 , updater.verifyPercentDone ) ;
+            Assert.Equal( ":10FFF000FFFFFFFFFFFFFFFFFFFFFFFFFFFFFFFF11" , lines.Last() ) ;
+            Assert.Equal( 100 , updater.verifyPercentDone ) ;
         }
 
         [Fact]
