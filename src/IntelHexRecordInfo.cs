@@ -90,9 +90,9 @@ namespace BraleVo
 
 		public static miscellaneousWriteSubfunctions SubFunction( string hex_record )
 		{
-			// Reads the first data byte, at index 9, as the subfunction code.
+			// Reads the first data byte as the subfunction code.
 			int subFunction = ( hex_record.ToArray() )
-                .Skip( 9 )
+                .Skip( DataIndex )
                 .Take( 2 )
                 .Select( 
 					( elem , index ) => hexConverter.ToByte( elem) << ( ( 1 - index ) * 4 ) )
