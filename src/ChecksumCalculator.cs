@@ -21,7 +21,7 @@ namespace BraleVo
 				checksum += data_block[ i + index ] ;
 			}
 
-			return (UInt16)(checksum & (UInt16)0xFFFF) ;
+			return (UInt16)(checksum & 0xFFFF) ;
 		}
 	}
 }

@@ -82,7 +82,7 @@ Function: GetUserBlock()
         private UInt16[] GetUserBlock( UInt16 block_number )
         {
             // Reads one word fewer than the old block size.
-            UInt16[] old_user_block = Reader.GetDataBlock( (UInt16)( UserBlockSize * block_number ) , (UInt16)( UserBlockSize - 1 ) ) ;
+            UInt16[] old_user_block = Reader.GetDataBlock( (UInt16)( UserBlockSize * block_number ) , UserBlockSize - 1 ) ;
 
             return old_user_block ;
         }
@@ -273,7 +273,7 @@ Function: GetLanBlock()
         {
             UInt16[] block = new UInt16[ length ] ;
 
-            Array.Clear( block , 0 , (Int32)length ) ;
+            Array.Clear( block , 0 , length ) ;
 
             return block ;
         }

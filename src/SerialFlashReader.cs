@@ -70,9 +70,8 @@ namespace BraleVo
                 // 0xFF80.
                 address += _addressIncrement;
 
-                // The decimal cast keeps the 100x product from overflowing int; at address 0x8000
-                // this gives 32768 * 100 / 65535 = 50.
-                _fu.verifyPercentDone = (int)((decimal)address * 100 / ushort.MaxValue);
+                // At address 0x8000 this gives 32768 * 100 / 65535 = 50.
+                _fu.verifyPercentDone = (int)(address * 100 / ushort.MaxValue);
             }
         }
     }
