@@ -55,9 +55,7 @@ namespace BraleVo
 
         private string FormWriteCommand( UInt16 address , UInt16 data )
         {
-            string command = string.Format( "{0} #h{1:X4},#h{2:X4}" , WriteCommand , address , data ) ;
-
-            return command ;
+            return string.Format( "{0} #h{1:X4},#h{2:X4}" , WriteCommand , address , data ) ;
         }
 
 

@@ -82,9 +82,7 @@ Function: GetUserBlock()
         private UInt16[] GetUserBlock( UInt16 block_number )
         {
             // Reads one word fewer than the old block size.
-            UInt16[] old_user_block = Reader.GetDataBlock( (UInt16)( UserBlockSize * block_number ) , UserBlockSize - 1 ) ;
-
-            return old_user_block ;
+            return Reader.GetDataBlock( (UInt16)( UserBlockSize * block_number ) , UserBlockSize - 1 ) ;
         }
 
         private UInt16[] GetOldBlock(
@@ -218,9 +216,7 @@ Function: GetLanBlock()
 
         private UInt16[] GetNewLanBlock()
         {
-            UInt16[] new_lan_block = ConvertBlock( EepromSectors.LanBlock ) ;
-
-            return new_lan_block ;
+            return ConvertBlock( EepromSectors.LanBlock ) ;
         }
 
         /// <summary>

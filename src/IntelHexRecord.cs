@@ -108,12 +108,10 @@ namespace BraleVo
 
 		public static byte CharPairToByte( char[] record_data )
 		{
-			byte b = ByteArrayToByte( 
+			return ByteArrayToByte( 
 				new byte[] { 
 					hexConverter.ToByte( record_data[ 0 ] ) , 
 					hexConverter.ToByte( record_data[ 1 ] ) } ) ;
-
-			return b ; 
 		}
 
 		/// <summary>

@@ -42,9 +42,7 @@ namespace BraleVo
 		{
 			string address_string = hex_record.Substring( AddressIndex , AddressLength ) ;
 
-			UInt16 address_decimal = UInt16.Parse( address_string , System.Globalization.NumberStyles.HexNumber ) ;
-
-			return address_decimal ;
+			return UInt16.Parse( address_string , System.Globalization.NumberStyles.HexNumber ) ;
 		}
 
         /// <summary>

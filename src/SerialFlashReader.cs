@@ -26,8 +26,6 @@ namespace BraleVo
 
         public static IEnumerable<string> AsEnumerable(this xtrSerialPort sp)
         {
-            string tempData; // Holds each line of flash data read back from the port
-
             UInt32 address = 0;
             char[] delimiters = new[] { '\r', '\n' };
 
@@ -62,8 +60,7 @@ namespace BraleVo
 
                 for (ushort x = 0; x < (_addressIncrement / _addressPerRead); x++)
                 {
-                    tempData = sp.ReadLine().TrimEnd(delimiters);
-                    yield return tempData;
+                    yield return sp.ReadLine().TrimEnd(delimiters);
                 }
 
                 // address is 32-bit so it can pass 0xFFFF; the last block requested starts at

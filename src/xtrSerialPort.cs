@@ -144,9 +144,6 @@ namespace BraleVo
             string returnString = null;
             bool timedOut = false;
 
-            // Newline restored after each response has been read.
-            string temp = "\r";
-
             for (ushort x = 0; x != retryAttempts; x++)
             {
                 // WriteLine terminates the command with "\r", set in the constructor and by every read.
@@ -160,7 +157,8 @@ namespace BraleVo
                     // ReadLine sets NewLine back to "\r" on entry, so this read ends at the first "\r";
                     // the "\n" that a "\r\n" reply leaves behind is dropped from the next reply.
                     returnString = ReadLine().TrimStart('\n');
-                    this.NewLine = temp;
+                    // Newline restored after each response has been read.
+                    this.NewLine = "\r";
                 }
 
                 catch (SerialPortTimeoutException)
