@@ -5,7 +5,7 @@ using Xunit ;
 namespace BraleVo.Tests
 {
     /// <summary>
-    /// Bootloader records, the word checksum and the configuration memory map (PLAN.md jobs 1 to 4).
+    /// Bootloader records, the word checksum and the configuration memory map.
     /// </summary>
     public class RecordTests
     {

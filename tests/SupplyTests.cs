@@ -60,7 +60,7 @@ namespace BraleVo.Tests
 
     /// <summary>
     /// The configuration memory, bootloader commands, flash read-back and the start against the
-    /// stand-in supply (PLAN.md jobs 5, 6, 8 to 11).
+    /// stand-in supply.
     /// </summary>
     public class SupplyTests
     {
@@ -153,7 +153,7 @@ namespace BraleVo.Tests
     }
 
     /// <summary>
-    /// Moving the configuration memory from the old layout to the new one (PLAN.md job 7).
+    /// Moving the configuration memory from the old layout to the new one.
     /// </summary>
     public class RemapTests
     {
